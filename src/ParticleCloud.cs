@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ParticleCloud : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,36 @@
+using UnityEngine;
+using System.Collections.Generic;
+using Unity.VisualScripting;
+
+public class SuperEffects : MonoBehaviour
+{
+    [Header("Враги")]
+    public LayerMask enemyLayerMask = ~0; // LayerMask для поиска врагов
+    public float radiusMagneticPulse;
+    public ParticleSystem MagnetEffect;
+    private void AssignTargets()
+    {
+        // Получаем все колайдеры в радиусе
+        Collider[] enemies = Physics.OverlapSphere(transform.position, radiusMagneticPulse, enemyLayerMask);
+
+        // Отключаем полёт врагов и даём им упасть
+        List<Transform> availableEnemies = new List<Transform>();
+        foreach (Collider col in enemies)
+        {
+            availableEnemies.Add(col.transform);
+            FlyingEnemy enemy = col.GetComponent<FlyingEnemy>();
+            enemy.enabled = false;
+            col.AddComponent<Rigidbody>();
+            col.AddComponent<DestroyOnFall>();
+        }
+
+        MagnetEffect.Play();
+    }
+
+    private void OnDrawGizmosSelected()
+    {
+        // Визуализация радиуса поиска целей (для отладки)
+        Gizmos.color = Color.yellow;
+        Gizmos.DrawWireSphere(transform.position, radiusMagneticPulse);
+    }
+}
