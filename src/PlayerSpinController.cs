@@ -40,6 +40,8 @@ public class PlayerSpinController : MonoBehaviour
     private void Update()
     {
         HandleInput();
+        HandleSpin();
+        HandleScale();
     }
 
     private void FixedUpdate()

@@ -8,6 +8,12 @@ public class SuperEffects : MonoBehaviour
     public LayerMask enemyLayerMask = ~0; // LayerMask для поиска врагов
     public float radiusMagneticPulse;
     public ParticleSystem MagnetEffect;
+
+    private void Start()
+    {
+        AssignTargets();
+    }
+
     private void AssignTargets()
     {
         // Получаем все колайдеры в радиусе
