@@ -180,7 +180,7 @@ public class SpawnManager : MonoBehaviour
             int totalTarget = Mathf.Min(GetTotalTargetCount(), globalMaxEnemies);
 
             // Спавним врагов по одному до целевого количества
-            while (totalEnemiesAlive < totalTarget - 1 && isSpawning)
+            while (totalEnemiesAlive < totalTarget && isSpawning)
             {
                 SpawnEnemy();
                 // Минимальная задержка между спавнами для массового спавна
