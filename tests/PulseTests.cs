@@ -1,15 +1,16 @@
 using UnityEngine;
 using Xunit;
+using static Build;
 
 public class PulseTests : SceneTest
 {
-    static FlyingEnemy Flyer(Vector3 position) => Add<FlyingEnemy>(Sphere(Make("Flyer", position, layer: 9), 0.5f));
+    static FlyingEnemy Flyer(Vector3 position) => Add<FlyingEnemy>(Sphere(Make("Flyer", null, position, layer: 9), 0.5f));
 
     [Fact]
     public void PulseDropsEnemiesInRadiusAndRemovesThemAfterLanding()
     {
         Make("Player", tag: "Player");
-        Add<BoxCollider>(Make("Floor", new Vector3(0f, -5f, 0f), tag: "Floor"), b => b.size = new Vector3(100f, 1f, 100f));
+        Add<BoxCollider>(Make("Floor", null, new Vector3(0f, -5f, 0f), "Floor"), b => b.size = new Vector3(100f, 1f, 100f));
         FlyingEnemy near = Flyer(new Vector3(0f, 5f, 5f));
         FlyingEnemy far = Flyer(new Vector3(0f, 5f, 40f));
         GameObject pulse = Make("Pulse");
