@@ -13,6 +13,7 @@ public class Health : MonoBehaviour
 
     public void TakeDamage(float dmg)
     {
+        if (hp <= 0f) return;
         hp -= dmg;
         if (hp <= 0f) Die();
     }

@@ -32,6 +32,8 @@ public class HealthEnemy : MonoBehaviour, IDamageable
 
     public void TakeDamage(int damage)
     {
+        if (currentHealth <= 0f) return;
+
         currentHealth -= damage;
         Debug.Log($"Враг {gameObject.name} получил {damage} урона. HP: {currentHealth}/{maxHealth}");
 

@@ -60,6 +60,7 @@ public class ArenaTests : SceneTest
         enemy.TakeDamage(30);
         Assert.Equal(70f, Shown(enemy));
         enemy.TakeDamage(70);
+        enemy.TakeDamage(50);
         Host.Frame();
 
         Assert.True(enemy == null);

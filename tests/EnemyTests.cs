@@ -102,9 +102,10 @@ public class EnemyTests : SceneTest
         enemy.TakeDamage(30f);
         Assert.Null(GameObject.FindGameObjectWithTag("XP"));
         enemy.TakeDamage(20f);
+        enemy.TakeDamage(20f);
         Host.Frame();
         Assert.True(enemy == null);
-        Assert.Equal((at - Vector3.up * 0.5f).ToString(), GameObject.FindGameObjectWithTag("XP").transform.position.ToString());
+        Assert.Equal((at - Vector3.up * 0.5f).ToString(), Assert.Single(GameObject.FindGameObjectsWithTag("XP")).transform.position.ToString());
         Assert.Equal("LVL: 1\nActive: 0/1", wave.text);
     }
 }
