@@ -156,10 +156,8 @@ public class SpawnManager : MonoBehaviour
             calculatedTarget = Mathf.Clamp(calculatedTarget, type.baseCountPerLevel, maxEnemiesPerType);
             
             type.targetCount = calculatedTarget;
-            type.currentCount = 0; // сброс счетчика
         }
 
-        totalEnemiesAlive = 0;
         UpdateWaveText();
     }
 
@@ -284,7 +282,7 @@ public class SpawnManager : MonoBehaviour
         int sum = 0;
         foreach (var t in enemyTypes)
         {
-            if (t != null) sum += t.targetCount;
+            if (t != null && t.spawnChance > 0f) sum += t.targetCount;
         }
         return sum;
     }

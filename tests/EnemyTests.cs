@@ -68,6 +68,12 @@ public class EnemyTests : SceneTest
         enemies[1].GetComponent<Health>().TakeDamage(100f);
         Host.Run(5f);
         Assert.Equal(4, GameObject.FindGameObjectsWithTag("Enemy").Length);
+
+        Host.Clear();
+        Make("Player", tag: "Player");
+        Spawner(wave = Text("Wave", null), ("A", 2), ("Never", 3)).enemyTypes[1].spawnChance = 0f;
+        Assert.True(System.Threading.Tasks.Task.Run(() => { Host.StartScene(); Host.Frame(); }).Wait(5000));
+        Assert.Equal("LVL: 1\nActive: 2/2", wave.text);
     }
 
     [Fact]
@@ -86,6 +92,17 @@ public class EnemyTests : SceneTest
             Assert.Equal(expected, GameObject.FindGameObjectsWithTag("Enemy").Length);
             Assert.Equal(new[] { 4 + level - 1, 2 + level - 1 }.Select(t => System.Math.Min(t, perType)), arena.spawner.enemyTypes.Select(t => t.targetCount));
         }
+
+        Host.Clear();
+        Arena leveled = new Arena();
+        leveled.spawner.minSpawnRadius = 500f;
+        leveled.spawner.maxSpawnRadius = 600f;
+        Host.StartScene();
+        Host.Frame();
+        UpgradeManager.AddXP(100);
+        Time.timeScale = 1f;
+        Host.Run(15f);
+        Assert.Equal(5 + 3, GameObject.FindGameObjectsWithTag("Enemy").Length);
     }
 
     [Fact]
