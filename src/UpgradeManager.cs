@@ -40,6 +40,7 @@ public class UpgradeManager : MonoBehaviour
 
     // State
     private bool isPaused;
+    private float appliedFireRateMultiplier = 1f; // Fire rate multiplier the cannons already have
     
     // Key prefix for saving
     private const string PREFS_PREFIX = "Upgrade_";
@@ -293,6 +294,7 @@ public class UpgradeManager : MonoBehaviour
             case 3: // Fire Rate (Lower is faster)
                 data.multiplier *= 1.1f;
                 foreach (var c in cannons) c.fireRate /= 1.1f; 
+                appliedFireRateMultiplier = data.multiplier;
                 break;
                 
             case 4: // Max Health
@@ -386,7 +388,7 @@ public class UpgradeManager : MonoBehaviour
 
     private CannonAimNearestEnemy[] GetAllCannons()
     {
-        return FindObjectsOfType<CannonAimNearestEnemy>();
+        return FindObjectsOfType<CannonAimNearestEnemy>(true);
     }
 
     // Get current player level (for spawn system)
@@ -443,15 +445,15 @@ public class UpgradeManager : MonoBehaviour
                     foreach (var c in cannons) c.detectionRadius = data.currentValue;
                     break;
                 case 3: // Fire Rate
-                    foreach (var c in cannons) c.fireRate /= data.multiplier;
+                    foreach (var c in cannons) c.fireRate *= appliedFireRateMultiplier / data.multiplier;
+                    appliedFireRateMultiplier = data.multiplier;
                     break;
                 case 6: // Speed
                     if (playerController != null)
                         playerController.acceleration = data.currentValue;
                     break;
                 case 7: // Rocket
-                    if (data.level > 0)
-                        foreach (var c in cannons) c.hasRocket = true;
+                    foreach (var c in cannons) c.hasRocket = data.level > 0;
                     break;
             }
         }

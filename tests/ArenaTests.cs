@@ -74,6 +74,7 @@ public class ArenaTests : SceneTest
     {
         arena.spawner.minSpawnRadius = 500f;
         arena.spawner.maxSpawnRadius = 600f;
+        PlayerPrefs.SetFloat("Upgrade_3_Multiplier", 1.1f);
         Start();
         TMP_Text text = Find<TMP_Text>("HealthText");
         CinemachineImpulseSource shake = Object.FindObjectOfType<CinemachineImpulseSource>();
@@ -102,6 +103,7 @@ public class ArenaTests : SceneTest
         Assert.Equal(Vector3.zero.ToString(), arena.player.transform.position.ToString());
         Assert.Equal("100 / 100", text.text);
         Assert.Equal(25f, Cannons()[0].damage);
+        Assert.Equal(0.3f / 1.1f, Cannons()[0].fireRate, 5);
         Assert.True(enemies.All(e => e == null));
         Assert.Equal(6, GameObject.FindGameObjectsWithTag("Enemy").Length);
     }
@@ -124,8 +126,7 @@ public class ArenaTests : SceneTest
             Assert.Equal((1f, CursorLockMode.Locked), (Time.timeScale, Cursor.lockState));
         }
 
-        Assert.Equal(50f, arena.turrets.turrets[0].damage);
-        Assert.True(Cannons().All(c => c.detectionRadius == 150f && c.hasRocket));
+        Assert.True(Cannons().All(c => c.damage == 50f && c.detectionRadius == 150f && c.hasRocket));
         Assert.True(arena.turrets.turrets[1].gameObject.activeSelf);
         Assert.Equal(0.3f / 1.1f, Cannons()[0].fireRate, 5);
         Assert.Equal("200 / 200", Find<TMP_Text>("HealthText").text);
@@ -179,21 +180,25 @@ public class ArenaTests : SceneTest
         Start();
         UpgradeManager.AddXP(100);
         Host.Click(Find<Button>("Upgrade0"));
+        UpgradeManager.AddXP(160);
+        Host.Click(Find<Button>("Upgrade1"));
+        UpgradeManager.AddXP(220);
+        Host.Click(Find<Button>("Upgrade7"));
         UpgradeManager.AddXP(30);
-        Assert.Equal((1, 2, 30), (PlayerPrefs.GetInt("Upgrade_0_Level"), PlayerPrefs.GetInt("Player_Level"), PlayerPrefs.GetInt("Player_XP")));
+        Assert.Equal((1, 4, 30), (PlayerPrefs.GetInt("Upgrade_0_Level"), PlayerPrefs.GetInt("Player_Level"), PlayerPrefs.GetInt("Player_XP")));
 
         Host.Clear();
         Arena restarted = new Arena();
         Start();
-        Assert.Equal((2, 30), (restarted.upgrades.level, restarted.upgrades.xp));
-        Assert.Equal(50f, Cannons()[0].damage);
+        Assert.Equal((4, 30), (restarted.upgrades.level, restarted.upgrades.xp));
+        Assert.True(Cannons().Length == 2 && Cannons().All(c => c.damage == 50f && c.hasRocket));
         Assert.Contains("Урон: 50", Find<TMP_Text>("StatsText").text);
 
         UpgradeManager.ResetProgress();
         Assert.Equal((1, 0), (restarted.upgrades.level, restarted.upgrades.xp));
         Host.Press(KeyCode.R);
         Host.Frame();
-        Assert.Equal(25f, Cannons()[0].damage);
+        Assert.True(Cannons().Single() is { damage: 25f, hasRocket: false });
         Assert.Equal(-1, PlayerPrefs.GetInt("Player_Level", -1));
     }
 
