@@ -45,10 +45,10 @@ public class AutoSetWorldCamera : MonoBehaviour
         // 4. Назначить камеру в Canvas
         canvas.worldCamera = playerCamera;
 
-        // 5. Установить Scale Factor для World Space
+        // 5. Установить масштаб для World Space
         if (canvas.renderMode == RenderMode.WorldSpace)
         {
-            canvas.scaleFactor = worldSpaceScale;
+            canvas.transform.localScale = Vector3.one * worldSpaceScale;
         }
 
         Debug.Log($"✅ Камера '{playerCamera.name}' назначена для Canvas '{canvas.name}'!");

@@ -102,7 +102,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode;
         public Camera worldCamera;
-        public float scaleFactor = 1f;
     }
 
     public class Camera : Behaviour

@@ -209,6 +209,6 @@ public class ArenaTests : SceneTest
         Canvas canvas = Find<Canvas>("HUD");
         Assert.Equal(RenderMode.WorldSpace, canvas.renderMode);
         Assert.Same(arena.player.GetComponentInChildren<Camera>(), canvas.worldCamera);
-        Assert.Equal(0.01f, canvas.scaleFactor);
+        Assert.Equal(Vector3.one * 0.01f, canvas.transform.localScale);
     }
 }
