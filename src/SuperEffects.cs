@@ -25,6 +25,7 @@ public class SuperEffects : MonoBehaviour
         {
             availableEnemies.Add(col.transform);
             FlyingEnemy enemy = col.GetComponent<FlyingEnemy>();
+            if (enemy == null) continue;
             enemy.enabled = false;
             col.AddComponent<Rigidbody>();
             col.AddComponent<DestroyOnFall>();

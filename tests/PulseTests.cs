@@ -10,17 +10,18 @@ public class PulseTests : SceneTest
     public void PulseDropsEnemiesInRadiusAndRemovesThemAfterLanding()
     {
         Make("Player", tag: "Player");
-        Add<BoxCollider>(Make("Floor", null, new Vector3(0f, -5f, 0f), "Floor"), b => b.size = new Vector3(100f, 1f, 100f));
+        BoxCollider floor = Add<BoxCollider>(Make("Floor", null, new Vector3(0f, -5f, 0f), "Floor"), b => b.size = new Vector3(100f, 1f, 100f));
         FlyingEnemy near = Flyer(new Vector3(0f, 5f, 5f));
         FlyingEnemy far = Flyer(new Vector3(0f, 5f, 40f));
         GameObject pulse = Make("Pulse");
         ParticleSystem effect = Add<ParticleSystem>(pulse);
-        Add<SuperEffects>(pulse, s => { s.radiusMagneticPulse = 10f; s.enemyLayerMask = 1 << 9; s.MagnetEffect = effect; });
+        Add<SuperEffects>(pulse, s => { s.radiusMagneticPulse = 10f; s.MagnetEffect = effect; });
         Host.StartScene();
 
         Host.Frame();
         Assert.False(near.enabled);
         Assert.True(effect.isPlaying);
+        Assert.Null(floor.GetComponent<Rigidbody>());
         RunUntil(() => near.transform.position.y <= -4f, 3f);
         Assert.True(near.transform.position.y <= -4f);
 
