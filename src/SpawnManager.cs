@@ -259,7 +259,7 @@ public class SpawnManager : MonoBehaviour
 
         foreach (var type in enemyTypes)
         {
-            if (type.prefab != null && enemy.CompareTag(type.prefab.tag) && type.currentCount > 0)
+            if (type.prefab != null && enemy.name == type.prefab.name + "(Clone)" && type.currentCount > 0)
             {
                 type.currentCount--;
                 totalEnemiesAlive = Mathf.Max(0, totalEnemiesAlive - 1);

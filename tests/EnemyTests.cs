@@ -58,11 +58,12 @@ public class EnemyTests : SceneTest
         Assert.True(enemies.All(e => Vector3.Dot(e.transform.forward, -e.transform.position / Flat(e.transform.position)) > 0.9f));
         Assert.Equal("LVL: 1\nActive: 5/5", wave.text);
 
-        enemies[0].GetComponent<Health>().TakeDamage(100f);
+        enemies.First(e => e.name == "B(Clone)").GetComponent<Health>().TakeDamage(100f);
         Host.Frame();
         Assert.Equal("LVL: 1\nActive: 4/5", wave.text);
         Host.Run(4f);
-        Assert.Equal(5, GameObject.FindGameObjectsWithTag("Enemy").Length);
+        enemies = GameObject.FindGameObjectsWithTag("Enemy");
+        Assert.Equal((3, 2), (enemies.Count(e => e.name == "A(Clone)"), enemies.Count(e => e.name == "B(Clone)")));
 
         spawner.StopSpawning();
         enemies[1].GetComponent<Health>().TakeDamage(100f);
