@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 using Unity.VisualScripting;
 
 public class SuperEffects : MonoBehaviour
@@ -11,19 +10,17 @@ public class SuperEffects : MonoBehaviour
 
     private void Start()
     {
-        AssignTargets();
+        MagneticPulse();
     }
 
-    private void AssignTargets()
+    private void MagneticPulse()
     {
         // Получаем все колайдеры в радиусе
         Collider[] enemies = Physics.OverlapSphere(transform.position, radiusMagneticPulse, enemyLayerMask);
 
         // Отключаем полёт врагов и даём им упасть
-        List<Transform> availableEnemies = new List<Transform>();
         foreach (Collider col in enemies)
         {
-            availableEnemies.Add(col.transform);
             FlyingEnemy enemy = col.GetComponent<FlyingEnemy>();
             if (enemy == null) continue;
             enemy.enabled = false;
