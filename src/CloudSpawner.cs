@@ -47,14 +47,12 @@ public class CloudSpawner : MonoBehaviour
     {
         if (cloudPool.Count == 0) return;
 
-        float effectiveRadius = spawnRadius;
-
         // ДИАПАЗОН ВЫСОТЫ
         float minHeight = -50f;
         float maxHeight = 50f;
 
 
-        Vector2 randomCircle = Random.insideUnitCircle * effectiveRadius;
+        Vector2 randomCircle = Random.insideUnitCircle * spawnRadius;
         float randomHeight = Random.Range(minHeight, maxHeight);
         Vector3 spawnPos = transform.position + new Vector3(randomCircle.x, randomHeight, randomCircle.y);
 
