@@ -126,12 +126,8 @@ public class UpgradeManager : MonoBehaviour
 
     private void UpdateAllUpgradeButtons()
     {
-        int currentPlayerLevel = level; // Current player level for restriction check
-
         for (int i = 0; i < upgradeButtons.Length; i++)
         {
-            if (i >= upgradeButtons.Length) break;
-
             Button btn = upgradeButtons[i];
             TMP_Text buttonText = btn.GetComponentInChildren<TMP_Text>();
             Image btnImage = btn.GetComponent<Image>();
@@ -158,7 +154,7 @@ public class UpgradeManager : MonoBehaviour
             // 1. Already at maximum upgrades
             bool atMaxLevel = data.level >= data.maxLevel;
             // 2. Restriction by player level (only for Rocket = type 7)
-            bool restrictedByLevel = (i == 7 && currentPlayerLevel < 3);
+            bool restrictedByLevel = (i == 7 && level < 3);
             
             // Check both states
             bool canUpgrade = !atMaxLevel && !restrictedByLevel;
@@ -365,7 +361,7 @@ public class UpgradeManager : MonoBehaviour
     {
         // Set new max without animation
         xpMicroBar.SetNewMaxHP(xpToNext, false);
-        xpMicroBar.UpdateBar((float)xp);
+        xpMicroBar.UpdateBar(xp);
 
         levelText.text = $"LVL {level}";
         
