@@ -15,8 +15,8 @@ public class DamagePopup : MonoBehaviour
 
     public static DamagePopup Create(Vector3 position, int damageAmount)
     {
-        GameObject damagePopupObject = Resources.Load<GameObject>("damagetext");
-        if (damagePopupObject == null)
+        GameObject damagePopupPrefab = Resources.Load<GameObject>("damagetext");
+        if (damagePopupPrefab == null)
         {
             Debug.LogError("Префаб 'damagetext' не найден в папке Resources!");
             return null;
@@ -25,7 +25,7 @@ public class DamagePopup : MonoBehaviour
         Vector3 spawnPosition = position + Vector3.up * SPAWN_OFFSET_Y;
 
         // Создаем объект из префаба
-        GameObject damagePopupGameObject = Instantiate(damagePopupObject, spawnPosition, Quaternion.identity);
+        GameObject damagePopupGameObject = Instantiate(damagePopupPrefab, spawnPosition, Quaternion.identity);
         DamagePopup damagePopup = damagePopupGameObject.GetComponent<DamagePopup>();
 
         if (damagePopup == null)
