@@ -51,8 +51,8 @@ public class HomingMissile : MonoBehaviour
 
             if (distance <= missDistance)
             {
-                Vector3 relativeVelocity = rb.linearVelocity.normalized;
-                float dotProduct = Vector3.Dot(relativeVelocity, directionToTarget.normalized);
+                Vector3 flightDirection = rb.linearVelocity.normalized;
+                float dotProduct = Vector3.Dot(flightDirection, directionToTarget.normalized);
 
                 if (dotProduct < 0f)
                 {
