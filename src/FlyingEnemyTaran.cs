@@ -51,7 +51,7 @@ public class FlyingEnemyTaran : MonoBehaviour
 
         // РАССТОЯНИЕ до игрока
         float distanceToPlayer = Vector3.Distance(transform.position, player.position);     
-        Vector3 targetPos = (player.position - transform.position).normalized * speed;
+        Vector3 velocity = (player.position - transform.position).normalized * speed;
 
         // СИЛА ОТТАЛКИВАНИЯ от других врагов
         Vector3 separation = Vector3.zero;
@@ -74,17 +74,17 @@ public class FlyingEnemyTaran : MonoBehaviour
         }
         if (distanceToPlayer <= stopDistance)
         {
-            targetPos = separation;
+            velocity = separation;
         }
         else
         {
-            targetPos += separation;
+            velocity += separation;
         }
-        if (targetPos.magnitude > speed)
+        if (velocity.magnitude > speed)
         {
-            targetPos = targetPos.normalized * speed;
+            velocity = velocity.normalized * speed;
         }
-        transform.position += targetPos * Time.deltaTime;
+        transform.position += velocity * Time.deltaTime;
         Quaternion targetRotation = Quaternion.LookRotation((player.position - transform.position).normalized);
         transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, Time.deltaTime * 10f);
     }
