@@ -24,7 +24,7 @@ public class HealthPlayer : MonoBehaviour, IDamageable
     public FlyCamera playerController;
     public GameObject deathEffectPrefab;
 
-    [Header("Тряска камеры (Cinemachine Impulse — НОВЫЙ СПОСОБ)")]
+    [Header("Тряска камеры (Cinemachine Impulse)")]
     [Tooltip("Ссылка на Cinemachine Impulse Source (создай объект с этим компонентом)")]
     public CinemachineImpulseSource impulseSource;
 
@@ -86,7 +86,7 @@ public class HealthPlayer : MonoBehaviour, IDamageable
 
         regenTimer = regenDelayAfterDamage;
 
-        // === НОВАЯ ТРЯСКА (Impulse) ===
+        // === ТРЯСКА (Impulse) ===
         if (impulseSource != null)
         {
             float strength = baseShakeStrength;

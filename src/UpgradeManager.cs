@@ -15,7 +15,7 @@ public class UpgradeManager : MonoBehaviour
 
     [Header("UI")]
     public TMP_Text statsText; // For displaying all current stats
-    public MicroBar xpMicroBar;    // Bar instead of Slider
+    public MicroBar xpMicroBar;
     public TMP_Text levelText;
     public GameObject upgradePanel;
     public Button[] upgradeButtons;
